@@ -1,0 +1,15 @@
+using DigitalRune.Collections;
+using DigitalRune.Geometry.Partitioning;
+using DigitalRune.Threading;
+using Microsoft.Xna.Framework;
+
+namespace DigitalRune.Geometry.Collisions
+{
+    /// <summary>
+    /// Groups the collision objects that are tested against each other for contacts.
+    /// </summary>
+    public class CollisionDomain
+    {
+        private readonly bool Execute;
+    }
+}
