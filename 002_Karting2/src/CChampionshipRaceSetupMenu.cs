@@ -1,5 +1,4 @@
 using Engine;
-using Engine.Assets;
 using Engine.Graphics;
 using Engine.Gui;
 using Engine.Input;

@@ -44,19 +44,19 @@ namespace Karting2
             base.Update(elapsed);
         }
 
-        protected override void OnAccept(Input.TAction action, EControllerId controllerId)
+        protected override void OnAccept(TAction action, EControllerId controllerId)
         {
             base.OnAccept(action, controllerId);
             ShowNextScoreBoard();
         }
 
-        protected override void OnXButtonPressed(Input.TAction action, EControllerId controllerId)
+        protected override void OnXButtonPressed(TAction action, EControllerId controllerId)
         {
             base.OnXButtonPressed(action, controllerId);
             ShowPreviousScoreBoard();
         }
 
-        protected override void OnYButtonPressed(Input.TAction action, EControllerId controllerId)
+        protected override void OnYButtonPressed(TAction action, EControllerId controllerId)
         {
             base.OnYButtonPressed(action, controllerId);
             ToggleLocalGlobal();

@@ -1,10 +1,8 @@
 using Engine;
-using Engine.Assets;
 using Engine.Games;
 using Engine.Graphics;
 using Engine.Gui;
 using Engine.Input;
-using Engine.Sound;
 using Engine.Games.Racing;
 
 namespace Karting2

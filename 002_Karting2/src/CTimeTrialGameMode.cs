@@ -2,7 +2,6 @@ using Engine;
 using Engine.Gui;
 using Engine.Games;
 using Engine.Graphics;
-using Engine.Sound;
 using Engine.Games.Racing;
 
 namespace Karting2

@@ -1,6 +1,3 @@
-using DigitalRune.Collections;
-using DigitalRune.Geometry.Partitioning;
-using DigitalRune.Threading;
 using Microsoft.Xna.Framework;
 
 namespace DigitalRune.Geometry.Collisions

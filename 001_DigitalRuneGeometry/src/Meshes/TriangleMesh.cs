@@ -1,6 +1,5 @@
 using System;
 using DigitalRune.Geometry.Shapes;
-using DigitalRune.Threading;
 
 namespace DigitalRune.Geometry.Meshes
 {
