@@ -152,23 +152,25 @@ namespace Engine.Input
     internal static class CKeyboard
     {
         private static BlockingCollection<string> sLines;
+        private static TextReader sSource;
 
         /// <summary>
         /// The next typed line; null at the end of input; "" when none waits and wait is false.
         /// </summary>
         internal static string Take(bool wait)
         {
-            if (sLines == null)
+            if (sSource != Console.In)
             {
-                sLines = new BlockingCollection<string>();
+                sSource = Console.In;
+                BlockingCollection<string> lines = sLines = new BlockingCollection<string>();
                 // On a terminal, the descriptor itself: the console's own line reader drops arrow keys.
                 TextReader input = Console.IsInputRedirected ? Console.In
                     : new StreamReader(new FileStream(new Microsoft.Win32.SafeHandles.SafeFileHandle((IntPtr)0, false), FileAccess.Read, 1));
                 new Thread(() =>
                 {
                     for (string line; (line = input.ReadLine()) != null;)
-                        sLines.Add(line);
-                    sLines.CompleteAdding();
+                        lines.Add(line);
+                    lines.CompleteAdding();
                 }) { IsBackground = true }.Start();
             }
 
