@@ -705,7 +705,7 @@ namespace Engine.Games.Racing
             if ((int)driver.Laps == lap)
                 return;
 
-            TTime crossed = Clock - new TTime((int)((driver.Laps - (int)driver.Laps) * lapTime));
+            TTime crossed = Clock - new TTime((int)Math.Round((driver.Laps - (int)driver.Laps) * lapTime));
             TTime lapDone = crossed - driver.LapStart;
             driver.LapStart = crossed;
             if (driver.BestLap.IsZero || lapDone.Milliseconds < driver.BestLap.Milliseconds)
