@@ -73,6 +73,8 @@ namespace Karting2
             // The saved stage is the index of the next race to run, so a stage of 2 resumes at the
             // third race.
             int raceIndex = ((data != null) && !restart) ? data.ChampionshipStage : 0;
+            if (restart && (data != null))
+                data.ClearChampionshipResults();
             SelectRace(raceIndex);
 
             LayerManager.OpenLayer("ChampionshipRaceSetupMenu", this);

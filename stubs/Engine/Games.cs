@@ -99,6 +99,7 @@ namespace Engine.Games
             mBoard = 0;
             mShowingGlobal = false;
             mFirstRow = 0;
+            mSinceScroll = ScrollingDelay;
             ShowBoard();
         }
 
