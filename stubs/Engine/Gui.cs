@@ -207,7 +207,7 @@ namespace Engine.Gui
         {
             string line = Caption;
             if (!String.IsNullOrEmpty(TextureName))
-                line += " [" + TextureName + "]";
+                line = (line + " [" + TextureName + "]").TrimStart();
             if (line.Trim().Length > 0)
                 screen.Append("  ").Append(line).Append('\n');
         }
