@@ -10,9 +10,7 @@ namespace Engine.Content.API
     {
         public static string RootDirectory { get; set; } = Path.Combine(AppContext.BaseDirectory, "Content");
 
-        /// <summary>
-        /// The root element of Content/name.xml.
-        /// </summary>
+        // The root element of Content/name.xml.
         public static XElement Load(string name)
         {
             return XDocument.Load(Path.Combine(RootDirectory, name + ".xml")).Root;
@@ -24,9 +22,7 @@ namespace Engine.Filesystem.API
 {
     public static class FileSystem
     {
-        /// <summary>
-        /// Where profiles and score boards are saved; tests point it at a temporary folder.
-        /// </summary>
+        // Where profiles and score boards are saved; tests point it at a temporary folder.
         public static string SaveFolder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Saves");
 
         public static string GetSavePath(string fileName)

@@ -7,9 +7,7 @@ using System.Text;
 
 namespace Engine
 {
-    /// <summary>
-    /// A span of game time in milliseconds.
-    /// </summary>
+    // A span of game time in milliseconds.
     public struct TTime
     {
         private int mMilliseconds;
@@ -44,9 +42,7 @@ namespace Engine
             return new TTime(a.mMilliseconds - b.mMilliseconds);
         }
 
-        /// <summary>
-        /// Placeholders as wide as the stopwatch texts.
-        /// </summary>
+        // Placeholders as wide as the stopwatch texts.
         public static string StopWatchString
         {
             get { return "00:00.000"; }
@@ -57,9 +53,7 @@ namespace Engine
             get { return "+00:00.000"; }
         }
 
-        /// <summary>
-        /// Writes the time as mm:ss.fff into the buffer from startIndex, over what is there.
-        /// </summary>
+        // Writes the time as mm:ss.fff into the buffer from startIndex, over what is there.
         public void GetAsStopWatch(StringBuilder text)
         {
             GetAsStopWatch(text, 0);
@@ -72,9 +66,7 @@ namespace Engine
             Write(text, startIndex, value);
         }
 
-        /// <summary>
-        /// Writes the time as +mm:ss.fff or -mm:ss.fff into the buffer from startIndex.
-        /// </summary>
+        // Writes the time as +mm:ss.fff or -mm:ss.fff into the buffer from startIndex.
         public void GetAsStopWatchSigned(StringBuilder text)
         {
             GetAsStopWatchSigned(text, 0);
@@ -99,9 +91,7 @@ namespace Engine
         }
     }
 
-    /// <summary>
-    /// A position or direction in 3D.
-    /// </summary>
+    // A position or direction in 3D.
     public struct TVector3
     {
         public float X;
@@ -149,9 +139,7 @@ namespace Engine
         }
     }
 
-    /// <summary>
-    /// Three rotation angles.
-    /// </summary>
+    // Three rotation angles.
     public struct TAngle3
     {
         private readonly float mX, mY, mZ;
@@ -176,10 +164,8 @@ namespace Engine
 
     public static class CStringHelper
     {
-        /// <summary>
-        /// Writes the digits of number from index on, left aligned, and moves index past them.
-        /// Never writes past the end of the buffer.
-        /// </summary>
+        // Writes the digits of number from index on, left aligned, and moves index past them.
+        // Never writes past the end of the buffer.
         public static void CopyNumberDigitsLeftAlign(int number, StringBuilder text, ref int index)
         {
             foreach (char c in number.ToString())
@@ -190,18 +176,14 @@ namespace Engine
             }
         }
 
-        /// <summary>
-        /// Fills the buffer with c from start to its end.
-        /// </summary>
+        // Fills the buffer with c from start to its end.
         public static void FillString(char c, StringBuilder text, int start)
         {
             for (int i = Math.Max(start, 0); i < text.Length; ++i)
                 text[i] = c;
         }
 
-        /// <summary>
-        /// The number that the text starts with, 0 when it starts with none.
-        /// </summary>
+        // The number that the text starts with, 0 when it starts with none.
         public static int StringToInt(this StringBuilder text)
         {
             int value = 0;
@@ -215,9 +197,7 @@ namespace Engine
         }
     }
 
-    /// <summary>
-    /// The platform's trial and marketplace, through the guide stand-in.
-    /// </summary>
+    // The platform's trial and marketplace, through the guide stand-in.
     public static class CPlatform
     {
         public static bool IsDemoVersion
@@ -231,9 +211,7 @@ namespace Engine
         }
     }
 
-    /// <summary>
-    /// Creates the classes named in the data files.
-    /// </summary>
+    // Creates the classes named in the data files.
     public static class CReflectionHelper
     {
         private static readonly List<Assembly> sAssemblies = new List<Assembly>();
@@ -245,10 +223,8 @@ namespace Engine
                 sAssemblies.Add(assembly);
         }
 
-        /// <summary>
-        /// Creates the named class with the given constructor arguments; the registered
-        /// assemblies are searched first, then every loaded one.
-        /// </summary>
+        // Creates the named class with the given constructor arguments; the registered
+        // assemblies are searched first, then every loaded one.
         public static object CreateInstance(string className, params object[] args)
         {
             List<Assembly> assemblies = new List<Assembly>(sAssemblies);

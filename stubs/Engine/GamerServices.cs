@@ -8,21 +8,15 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public static class Guide
     {
-        /// <summary>
-        /// True, always, unless a test sets it.
-        /// </summary>
+        // True, always, unless a test sets it.
         public static bool IsTrialMode { get; set; } = true;
 
-        /// <summary>
-        /// Opens nothing and buys nothing: the billing stand-in answers unpaid.
-        /// </summary>
+        // Opens nothing and buys nothing: the billing stand-in answers unpaid.
         public static void ShowMarketplace(PlayerIndex playerIndex)
         {
         }
 
-        /// <summary>
-        /// There are no friends to invite: nothing is sent.
-        /// </summary>
+        // There are no friends to invite: nothing is sent.
         public static void ShowGameInvite(PlayerIndex playerIndex, IEnumerable<Gamer> recipients)
         {
         }
@@ -32,9 +26,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
     }
 
-    /// <summary>
-    /// A player's avatar; the text screen draws none.
-    /// </summary>
+    // A player's avatar; the text screen draws none.
     public class AvatarDescription
     {
     }

@@ -29,9 +29,7 @@ namespace Engine.Games
         void Reset();
     }
 
-    /// <summary>
-    /// A camera keeps the values the game sets; the screen shows an enabled fly-by.
-    /// </summary>
+    // A camera keeps the values the game sets; the screen shows an enabled fly-by.
     internal class CCamera : IFreeCamera, IFlyByCamera
     {
         public bool Enabled { get; set; }
@@ -46,9 +44,7 @@ namespace Engine.Games
         }
     }
 
-    /// <summary>
-    /// Shows an exception's message until a key.
-    /// </summary>
+    // Shows an exception's message until a key.
     public class CExceptionHandler : IDisposable
     {
         private readonly Exception mException;
@@ -74,9 +70,7 @@ namespace Engine.Games
         }
     }
 
-    /// <summary>
-    /// Shows one score board at a time in the labels Entry1, Entry2, ... of its layout.
-    /// </summary>
+    // Shows one score board at a time in the labels Entry1, Entry2, ... of its layout.
     public class CScoreBoardLayer : CLayer
     {
         private int mBoard;
@@ -147,14 +141,12 @@ namespace Engine.Games
             get { return true; }
         }
 
-        /// <summary>
-        /// Up and down scroll a row, no faster than ScrollingDelay.
-        /// </summary>
+        // Up and down scroll a row, no faster than ScrollingDelay.
         internal override void HandleKey(TAction action, EControllerId controllerId)
         {
             if (action.Button == "up" || action.Button == "down")
             {
-                int rows = Rows.Count;
+                int rows = Labels("Entry").Count;
                 int entries = ScoreBoardManager.Boards[mBoard].List(mShowingGlobal).Count;
                 int first = mFirstRow + (action.Button == "up" ? -1 : 1);
                 if (mSinceScroll.Milliseconds >= ScrollingDelay.Milliseconds && first >= 0 && first + rows <= Math.Max(entries, rows))
@@ -170,22 +162,11 @@ namespace Engine.Games
             }
         }
 
-        private List<CLabel> Rows
-        {
-            get
-            {
-                List<CLabel> rows = new List<CLabel>();
-                for (CLabel row; (row = GetWindow("Entry" + (rows.Count + 1)) as CLabel) != null;)
-                    rows.Add(row);
-                return rows;
-            }
-        }
-
         private void ShowBoard()
         {
             ScoreBoardManager.CBoard board = ScoreBoardManager.Boards[mBoard];
             List<KeyValuePair<string, int>> entries = board.List(mShowingGlobal);
-            List<CLabel> rows = Rows;
+            List<CLabel> rows = Labels("Entry");
 
             for (int i = 0; i < rows.Count; ++i)
             {
@@ -212,10 +193,8 @@ namespace Engine.Games
         }
     }
 
-    /// <summary>
-    /// Controller 2 joins with its A and leaves with its B; controller 1 starts with A once player 2
-    /// is in, and goes back with B.
-    /// </summary>
+    // Controller 2 joins with its A and leaves with its B; controller 1 starts with A once player 2
+    // is in, and goes back with B.
     public class CTwoPlayerLobby : CLayer
     {
         public CTwoPlayerLobby(CLayerParams param) : base(param)
@@ -287,10 +266,8 @@ namespace Engine.Games
 
 namespace Engine.Games.API
 {
-    /// <summary>
-    /// Per board, a local list and a global one that stands in for the scores shared with other
-    /// consoles; both sorted and saved in the save folder.
-    /// </summary>
+    // Per board, a local list and a global one that stands in for the scores shared with other
+    // consoles; both sorted and saved in the save folder.
     public static class ScoreBoardManager
     {
         internal class CBoard
@@ -310,14 +287,10 @@ namespace Engine.Games.API
         internal static readonly List<CBoard> Boards = new List<CBoard>();
         private const string FileName = "ScoreBoards.sav";
 
-        /// <summary>
-        /// True once sharing has started; no other console answers here.
-        /// </summary>
+        // True once sharing has started; no other console answers here.
         internal static bool Sharing { get; private set; }
 
-        /// <summary>
-        /// The boards of RacingGameParams, with the scores saved before.
-        /// </summary>
+        // The boards of RacingGameParams, with the scores saved before.
         internal static void Load(XElement racingGameParams)
         {
             Sharing = false;

@@ -12,9 +12,7 @@ using Engine.Input.API;
 
 namespace Engine.Gui
 {
-    /// <summary>
-    /// What a layer is created with: its name, the layer B goes back to, and its layout.
-    /// </summary>
+    // What a layer is created with: its name, the layer B goes back to, and its layout.
     public class CLayerParams
     {
         public CLayerParams(XElement layout)
@@ -93,10 +91,8 @@ namespace Engine.Gui
         {
         }
 
-        /// <summary>
-        /// Closes the layer and opens its Back layer when the layout names one (Back="" only
-        /// closes).
-        /// </summary>
+        // Closes the layer and opens its Back layer when the layout names one (Back="" only
+        // closes).
         protected virtual void OnCancel(TAction action, EControllerId controllerId)
         {
             if (mParams.Back != null)
@@ -132,6 +128,15 @@ namespace Engine.Gui
                 window.Visible = !hide;
         }
 
+        // The labels prefix1, prefix2, ... up to the first one the layout lacks.
+        internal List<CLabel> Labels(string prefix)
+        {
+            List<CLabel> labels = new List<CLabel>();
+            for (CLabel label; (label = GetWindow(prefix + (labels.Count + 1)) as CLabel) != null;)
+                labels.Add(label);
+            return labels;
+        }
+
         public void ChangeLabelText(string name, StringBuilder text)
         {
             CLabel label = GetWindow(name) as CLabel;
@@ -149,9 +154,7 @@ namespace Engine.Gui
             OnClose(closingAllLayers);
         }
 
-        /// <summary>
-        /// True for the layers that take keys: menus, dialogs, game modes, lobbies.
-        /// </summary>
+        // True for the layers that take keys: menus, dialogs, game modes, lobbies.
         internal virtual bool TakesInput
         {
             get { return false; }
@@ -168,9 +171,7 @@ namespace Engine.Gui
             }
         }
 
-        /// <summary>
-        /// Writes the layer's name and its visible windows to the screen.
-        /// </summary>
+        // Writes the layer's name and its visible windows to the screen.
         internal virtual void Describe(StringBuilder screen)
         {
             screen.Append('[').Append(Name).Append("]\n");
@@ -222,9 +223,7 @@ namespace Engine.Gui
             mText = new StringBuilder(base.Caption);
         }
 
-        /// <summary>
-        /// The label's own buffer, which callers may write into; null clears it.
-        /// </summary>
+        // The label's own buffer, which callers may write into; null clears it.
         public StringBuilder Text
         {
             get { return mText; }
@@ -330,9 +329,7 @@ namespace Engine.Gui
                 button.mEnabled = enable;
         }
 
-        /// <summary>
-        /// Sets the value without calling the spinner's callback.
-        /// </summary>
+        // Sets the value without calling the spinner's callback.
         public void SetSpinnerValue(string name, int value)
         {
             CSpinner spinner = GetWindow(name) as CSpinner;
@@ -351,9 +348,7 @@ namespace Engine.Gui
             Focus(null);
         }
 
-        /// <summary>
-        /// Focuses the first visible button.
-        /// </summary>
+        // Focuses the first visible button.
         public void ResetFocus()
         {
             Focus(Buttons.FirstOrDefault());
@@ -382,10 +377,8 @@ namespace Engine.Gui
             }
         }
 
-        /// <summary>
-        /// Focuses the first visible button, then hands every registered spinner callback its
-        /// spinner's value.
-        /// </summary>
+        // Focuses the first visible button, then hands every registered spinner callback its
+        // spinner's value.
         protected override void OnOpen(object param)
         {
             base.OnOpen(param);
@@ -472,9 +465,7 @@ namespace Engine.Gui
         }
     }
 
-    /// <summary>
-    /// A menu that A and B close, calling the accept or cancel callback it was opened with.
-    /// </summary>
+    // A menu that A and B close, calling the accept or cancel callback it was opened with.
     public class CDialog : CMenu
     {
         public delegate void AcceptCallback();
@@ -507,9 +498,7 @@ namespace Engine.Gui
         }
     }
 
-    /// <summary>
-    /// Shows short messages for a while.
-    /// </summary>
+    // Shows short messages for a while.
     public class CNotificationWindow : CLayer
     {
         private readonly List<KeyValuePair<string, int>> mNotifications = new List<KeyValuePair<string, int>>();
@@ -547,23 +536,16 @@ namespace Engine.Gui
 
 namespace Engine.Gui.API
 {
-    /// <summary>
-    /// Every layer of GameParams, created once at start, and the open ones, oldest first.
-    /// </summary>
+    // Every layer of GameParams, created once at start, and the open ones, oldest first.
     public static class LayerManager
     {
         private static readonly Dictionary<string, CLayer> sLayers = new Dictionary<string, CLayer>();
-        private static readonly List<CLayer> sOpenLayers = new List<CLayer>();
-
-        internal static List<CLayer> OpenLayers
-        {
-            get { return sOpenLayers; }
-        }
+        internal static readonly List<CLayer> OpenLayers = new List<CLayer>();
 
         internal static void Reset()
         {
             sLayers.Clear();
-            sOpenLayers.Clear();
+            OpenLayers.Clear();
         }
 
         internal static void Add(CLayer layer)
@@ -579,15 +561,13 @@ namespace Engine.Gui.API
             OpenLayer(layer, param);
         }
 
-        /// <summary>
-        /// Opening a layer that is already open does nothing.
-        /// </summary>
+        // Opening a layer that is already open does nothing.
         public static void OpenLayer(ILayer layer, object param)
         {
             CLayer l = layer as CLayer;
             if (l == null || l.IsOpen)
                 return;
-            sOpenLayers.Add(l);
+            OpenLayers.Add(l);
             l.IsOpen = true;
             l.Open(param);
         }
@@ -607,7 +587,7 @@ namespace Engine.Gui.API
         {
             if (layer == null || !layer.IsOpen)
                 return;
-            sOpenLayers.Remove(layer);
+            OpenLayers.Remove(layer);
             layer.IsOpen = false;
             layer.Close(closingAllLayers);
         }
@@ -618,13 +598,11 @@ namespace Engine.Gui.API
             return layer != null && layer.IsOpen;
         }
 
-        /// <summary>
-        /// Closes every open layer, newest first.
-        /// </summary>
+        // Closes every open layer, newest first.
         public static void CloseAllLayers()
         {
-            for (int i = sOpenLayers.Count - 1; i >= 0; i = Math.Min(i - 1, sOpenLayers.Count - 1))
-                Close(sOpenLayers[i], true);
+            for (int i = OpenLayers.Count - 1; i >= 0; i = Math.Min(i - 1, OpenLayers.Count - 1))
+                Close(OpenLayers[i], true);
         }
     }
 }

@@ -8,9 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace Engine.Input
 {
-    /// <summary>
-    /// The button pressed: up, down, left, right, a, b, x, y or start.
-    /// </summary>
+    // The button pressed: up, down, left, right, a, b, x, y or start.
     public struct TAction
     {
         public readonly string Button;
@@ -76,9 +74,7 @@ namespace Engine.Input.API
         private static CController[] sControllers = new CController[0];
         private static string sProfileDataClass;
 
-        /// <summary>
-        /// Four controllers, none active; profiles are made of the given class.
-        /// </summary>
+        // Four controllers, none active; profiles are made of the given class.
         internal static void Reset(string profileDataClass)
         {
             sProfileDataClass = profileDataClass;
@@ -120,10 +116,8 @@ namespace Engine.Input.API
             return (controller != null) ? controller.ProfileData as T : null;
         }
 
-        /// <summary>
-        /// A controller that turns active gets its profile data, loaded from the save folder
-        /// when it was saved before.
-        /// </summary>
+        // A controller that turns active gets its profile data, loaded from the save folder
+        // when it was saved before.
         public static void EnableController(EControllerId id, bool enable)
         {
             CController controller = Array.Find(sControllers, c => c.Id == id);
@@ -146,17 +140,13 @@ namespace Engine.Input
     using System.IO;
     using System.Threading;
 
-    /// <summary>
-    /// The typed keys, one per line on standard input, read on a thread of their own.
-    /// </summary>
+    // The typed keys, one per line on standard input, read on a thread of their own.
     internal static class CKeyboard
     {
         private static BlockingCollection<string> sLines;
         private static TextReader sSource;
 
-        /// <summary>
-        /// The next typed line; null at the end of input; "" when none waits and wait is false.
-        /// </summary>
+        // The next typed line; null at the end of input; "" when none waits and wait is false.
         internal static string Take(bool wait)
         {
             if (sSource != Console.In)

@@ -101,10 +101,8 @@ namespace Engine.Online
         }
     }
 
-    /// <summary>
-    /// A session: its players, their ready flags and message queues. It raises the events on the
-    /// handler the sessions menu gave it.
-    /// </summary>
+    // A session: its players, their ready flags and message queues. It raises the events on the
+    // handler the sessions menu gave it.
     internal class CSession : ISession
     {
         private readonly List<CPlayer> mPlayers = new List<CPlayer>();
@@ -156,9 +154,7 @@ namespace Engine.Online
             return mPlayers.Find(p => p.Id == id);
         }
 
-        /// <summary>
-        /// Every player on other consoles gets the message.
-        /// </summary>
+        // Every player on other consoles gets the message.
         public void SendMessageToAllPlayers(EMessageTarget target, CMessage message)
         {
             foreach (CPlayer player in mPlayers.Where(p => !p.IsLocal))
@@ -182,9 +178,7 @@ namespace Engine.Online
             Handler?.OnGameEnded(this);
         }
 
-        /// <summary>
-        /// A player joins and the handler hears of it.
-        /// </summary>
+        // A player joins and the handler hears of it.
         public CPlayer AddPlayer(string name, bool isLocal, bool isHost = false)
         {
             CPlayer player = new CPlayer { Id = mNextId++, Name = name, IsLocal = isLocal, IsHost = isHost, IsReady = !isLocal };
@@ -193,9 +187,7 @@ namespace Engine.Online
             return player;
         }
 
-        /// <summary>
-        /// A player leaves; when the host leaves, this console becomes the host.
-        /// </summary>
+        // A player leaves; when the host leaves, this console becomes the host.
         public void RemovePlayer(IPlayer player)
         {
             CPlayer leaving = player as CPlayer;
@@ -224,10 +216,8 @@ namespace Engine.Gui
 {
     using Engine.Online;
 
-    /// <summary>
-    /// The session browser: lists the sessions found in the labels Session1, Session2, ...; X
-    /// hosts, A joins the focused one, Y searches again, B goes back.
-    /// </summary>
+    // The session browser: lists the sessions found in the labels Session1, Session2, ...; X
+    // hosts, A joins the focused one, Y searches again, B goes back.
     public class CSessionsMenu : CMenu
     {
         public class COpenParams
@@ -254,9 +244,7 @@ namespace Engine.Gui
         public int MaxPlayers { get; set; }
         public int MaxLocalPlayers { get; set; }
 
-        /// <summary>
-        /// True when a session has the focus.
-        /// </summary>
+        // True when a session has the focus.
         public bool ShowFocus
         {
             get { return mFocus < mSessions.Count; }
@@ -307,17 +295,6 @@ namespace Engine.Gui
             base.Update(elapsed);
         }
 
-        private List<CLabel> Rows
-        {
-            get
-            {
-                List<CLabel> rows = new List<CLabel>();
-                for (CLabel row; (row = GetWindow("Session" + (rows.Count + 1)) as CLabel) != null;)
-                    rows.Add(row);
-                return rows;
-            }
-        }
-
         private void Refresh()
         {
             mSessions = SessionManager.FindSessions(mXboxLive);
@@ -329,7 +306,7 @@ namespace Engine.Gui
 
         private void ShowSessions()
         {
-            List<CLabel> rows = Rows;
+            List<CLabel> rows = Labels("Session");
             for (int i = 0; i < rows.Count; ++i)
             {
                 int index = mFirstRow + i;
@@ -342,9 +319,7 @@ namespace Engine.Gui
             ShowButtons(true);
         }
 
-        /// <summary>
-        /// Joins after the version check, then opens the online game mode.
-        /// </summary>
+        // Joins after the version check, then opens the online game mode.
         private void Join(CSession session)
         {
             if (session.Version != SessionManager.Version)
@@ -368,7 +343,7 @@ namespace Engine.Gui
                 {
                     mSinceScroll.Clear();
                     mFocus = focus;
-                    mFirstRow = Math.Clamp(mFirstRow, mFocus - Rows.Count + 1, mFocus);
+                    mFirstRow = Math.Clamp(mFirstRow, mFocus - Labels("Session").Count + 1, mFocus);
                     ShowSessions();
                 }
             }
@@ -426,9 +401,7 @@ namespace Engine.Online.API
             InvitedSession = null;
         }
 
-        /// <summary>
-        /// A session that another console hosts, with its host player; for tests.
-        /// </summary>
+        // A session that another console hosts, with its host player; for tests.
         internal static CSession AddNetworkSession(string hostName, bool xboxLive, int version = Version)
         {
             CSession session = new CSession { IsXboxLive = xboxLive, Version = version };
@@ -437,9 +410,7 @@ namespace Engine.Online.API
             return session;
         }
 
-        /// <summary>
-        /// An invitation accepted in the guide: the game's handler joins the invited session.
-        /// </summary>
+        // An invitation accepted in the guide: the game's handler joins the invited session.
         internal static void AcceptInvitation(string hostName)
         {
             InvitedSession = AddNetworkSession(hostName, true);

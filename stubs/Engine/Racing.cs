@@ -28,11 +28,9 @@ using Microsoft.Xna.Framework.GamerServices;
 
 namespace Engine.Games.Racing
 {
-    /// <summary>
-    /// Loads Content/gameParams.xml and Content/racingGameParams.xml, creates every layer, turns
-    /// controller 1 on and opens the first layer. Run() plays frames of 50 ms, feeds the typed
-    /// keys to the layers and prints the screen.
-    /// </summary>
+    // Loads Content/gameParams.xml and Content/racingGameParams.xml, creates every layer, turns
+    // controller 1 on and opens the first layer. Run() plays frames of 50 ms, feeds the typed
+    // keys to the layers and prints the screen.
     public class CRacingGame : IDisposable
     {
         private static readonly TTime FrameTime = new TTime(50);
@@ -62,10 +60,8 @@ namespace Engine.Games.Racing
             LayerManager.OpenLayer((string)game.Attribute("FirstLayer"));
         }
 
-        /// <summary>
-        /// A typed line: a key (up, down, left, right, a, b, x, y, start), "2 a" for controller
-        /// 2's; false for quit.
-        /// </summary>
+        // A typed line: a key (up, down, left, right, a, b, x, y, start), "2 a" for controller
+        // 2's; false for quit.
         public bool Key(string line)
         {
             // The arrow keys of a terminal arrive as their escape sequences.
@@ -87,9 +83,7 @@ namespace Engine.Games.Racing
             return true;
         }
 
-        /// <summary>
-        /// One frame: every open layer is updated, oldest first.
-        /// </summary>
+        // One frame: every open layer is updated, oldest first.
         public void Update(TTime elapsed)
         {
             foreach (CLayer layer in LayerManager.OpenLayers.ToList())
@@ -100,10 +94,8 @@ namespace Engine.Games.Racing
             SessionManager.Update(elapsed);
         }
 
-        /// <summary>
-        /// The open layers, oldest first, the sounds played since the last print, the fly-by
-        /// camera and the keys.
-        /// </summary>
+        // The open layers, oldest first, the sounds played since the last print, the fly-by
+        // camera and the keys.
         public string Screen
         {
             get
@@ -208,9 +200,7 @@ namespace Engine.Games.Racing
         public int VehicleTextureIndex { get; set; }
     }
 
-    /// <summary>
-    /// The tracks, championship races, computer drivers and voice player of RacingGameParams.
-    /// </summary>
+    // The tracks, championship races, computer drivers and voice player of RacingGameParams.
     public class CDatabase
     {
         internal readonly List<CTrackParams> Tracks = new List<CTrackParams>();
@@ -248,9 +238,7 @@ namespace Engine.Games.Racing
             return Tracks.Find(t => t.Name == name);
         }
 
-        /// <summary>
-        /// The track's index, negative when there is no such track.
-        /// </summary>
+        // The track's index, negative when there is no such track.
         public int GetTrackIndex(string name)
         {
             return Tracks.FindIndex(t => t.Name == name);
@@ -282,9 +270,7 @@ namespace Engine.Games.Racing
             mEntries.Add(new TEntry { mDriverName = driverName, mRaceTime = raceTime });
         }
 
-        /// <summary>
-        /// Adds each driver's time to its entry; drivers not here yet get a new one.
-        /// </summary>
+        // Adds each driver's time to its entry; drivers not here yet get a new one.
         public void Accumulate(CRaceResults results)
         {
             for (int i = 0; i < results.NumEntries; ++i)
@@ -298,9 +284,7 @@ namespace Engine.Games.Racing
             }
         }
 
-        /// <summary>
-        /// Fastest first.
-        /// </summary>
+        // Fastest first.
         public void Sort()
         {
             TEntry[] sorted = mEntries.OrderBy(e => e.mRaceTime.Milliseconds).ToArray();
@@ -326,9 +310,7 @@ namespace Engine.Games.Racing
         }
     }
 
-    /// <summary>
-    /// A profile's settings, saved in the save folder under its user name.
-    /// </summary>
+    // A profile's settings, saved in the save folder under its user name.
     public class CCommonProfileData
     {
         private readonly string mUserName;
@@ -372,9 +354,7 @@ namespace Engine.Games.Racing
         {
         }
 
-        /// <summary>
-        /// Writes the common settings, then the game's own data.
-        /// </summary>
+        // Writes the common settings, then the game's own data.
         public void Save()
         {
             using (BinaryWriter writer = new BinaryWriter(File.Create(Path)))
@@ -385,9 +365,7 @@ namespace Engine.Games.Racing
             }
         }
 
-        /// <summary>
-        /// Reads what Save wrote, in the same order, when it was saved before.
-        /// </summary>
+        // Reads what Save wrote, in the same order, when it was saved before.
         internal void Load()
         {
             if (!File.Exists(Path))
@@ -414,9 +392,7 @@ namespace Engine.Games.Racing
         void PlayRespawnVoice();
     }
 
-    /// <summary>
-    /// A game mode: its race list and the race stand-in.
-    /// </summary>
+    // A game mode: its race list and the race stand-in.
     public class CGameMode : CLayer, IGameMode
     {
         internal class CDriver
@@ -443,8 +419,6 @@ namespace Engine.Games.Racing
 
         private readonly List<CRaceParams> mRaces = new List<CRaceParams>();
         internal readonly List<CDriver> Drivers = new List<CDriver>();
-        private CRaceParams mCurrentRace;
-        private int mCurrentRaceIndex;
         private EStage mStage;
         private bool mPaused;
         internal TTime Clock;
@@ -464,15 +438,8 @@ namespace Engine.Games.Racing
             get { return null; }
         }
 
-        public CRaceParams CurrentRaceParams
-        {
-            get { return mCurrentRace; }
-        }
-
-        public int CurrentRaceIndex
-        {
-            get { return mCurrentRaceIndex; }
-        }
+        public CRaceParams CurrentRaceParams { get; private set; }
+        public int CurrentRaceIndex { get; private set; }
 
         public int RaceCount
         {
@@ -481,7 +448,7 @@ namespace Engine.Games.Racing
 
         internal CTrackParams Track
         {
-            get { return CDatabase.Singleton.GetTrackParams(mCurrentRace.TrackName); }
+            get { return CDatabase.Singleton.GetTrackParams(CurrentRaceParams.TrackName); }
         }
 
         protected bool RaceActive
@@ -505,18 +472,14 @@ namespace Engine.Games.Racing
             get { return Drivers.Find(d => d.IsLocal); }
         }
 
-        /// <summary>
-        /// Finished drivers by time, then the others by distance.
-        /// </summary>
+        // Finished drivers by time, then the others by distance.
         internal List<CDriver> Standings
         {
             get { return Drivers.OrderBy(d => d.Finished ? 0 : 1).ThenBy(d => d.Finished ? d.RaceTime.Milliseconds : -d.Laps).ToList(); }
         }
 
-        /// <summary>
-        /// The championship list for a mode that is none of the others, else a race per track:
-        /// 3 laps, forward, difficulty 1.
-        /// </summary>
+        // The championship list for a mode that is none of the others, else a race per track:
+        // 3 laps, forward, difficulty 1.
         protected override void OnOpen(object param)
         {
             base.OnOpen(param);
@@ -536,13 +499,13 @@ namespace Engine.Games.Racing
 
         public void SelectRace(int index)
         {
-            mCurrentRaceIndex = index;
-            mCurrentRace = mRaces[index].Copy();
+            CurrentRaceIndex = index;
+            CurrentRaceParams = mRaces[index].Copy();
         }
 
         protected void MoveToNextRace()
         {
-            SelectRace(mCurrentRaceIndex + 1);
+            SelectRace(CurrentRaceIndex + 1);
         }
 
         public void OnCancelRaceSetup()
@@ -550,10 +513,8 @@ namespace Engine.Games.Racing
             CloseThisLayer();
         }
 
-        /// <summary>
-        /// The local drivers (one per session player online) and, but in a time trial or online,
-        /// computer drivers up to eight.
-        /// </summary>
+        // The local drivers (one per session player online) and, but in a time trial or online,
+        // computer drivers up to eight.
         public void StartRace()
         {
             Drivers.Clear();
@@ -572,7 +533,7 @@ namespace Engine.Games.Racing
             if (!IsTimeTrial && !IsOnlineRace)
             {
                 // Difficulty 0 slows the computer drivers by 10 %, 2 leaves their pace as it is.
-                float scale = 1.1f - 0.05f * mCurrentRace.Difficulty;
+                float scale = 1.1f - 0.05f * CurrentRaceParams.Difficulty;
                 foreach (KeyValuePair<string, float> driver in CDatabase.Singleton.ComputerDrivers.Take(8 - Drivers.Count))
                     Drivers.Add(new CDriver { Name = driver.Key, Pace = driver.Value * scale });
             }
@@ -600,9 +561,7 @@ namespace Engine.Games.Racing
                 countdown.Paused = pause;
         }
 
-        /// <summary>
-        /// Every driver back on the grid, and the countdown again.
-        /// </summary>
+        // Every driver back on the grid, and the countdown again.
         public void RestartRace()
         {
             foreach (string layer in RaceLayers)
@@ -692,10 +651,8 @@ namespace Engine.Games.Racing
             }
         }
 
-        /// <summary>
-        /// The driver covers elapsed / (lap time x pace) laps; the lap line and the finish are
-        /// timed to the millisecond within the frame.
-        /// </summary>
+        // The driver covers elapsed / (lap time x pace) laps; the lap line and the finish are
+        // timed to the millisecond within the frame.
         private void Drive(CDriver driver, TTime elapsed)
         {
             CTrackParams track = Track;
@@ -724,7 +681,7 @@ namespace Engine.Games.Racing
                     display.ShowNewTargetMessage();
             }
 
-            if ((int)driver.Laps >= mCurrentRace.LapCount)
+            if ((int)driver.Laps >= CurrentRaceParams.LapCount)
             {
                 driver.Finished = true;
                 driver.RaceTime = crossed;
@@ -739,17 +696,15 @@ namespace Engine.Games.Racing
                     }
                 }
             }
-            else if (driver.IsLocal && (int)driver.Laps == mCurrentRace.LapCount - 1)
+            else if (driver.IsLocal && (int)driver.Laps == CurrentRaceParams.LapCount - 1)
             {
                 voice.PlayFinalLapVoice();
             }
         }
     }
 
-    /// <summary>
-    /// The first local driver's HUD: position, lap, race time, best lap, speed, the target time in
-    /// a time trial, the checkered flag and the minimap.
-    /// </summary>
+    // The first local driver's HUD: position, lap, race time, best lap, speed, the target time in
+    // a time trial, the checkered flag and the minimap.
     public class CDriverDisplayLayer : CLayer
     {
         private CGameMode mGameMode;
@@ -776,9 +731,7 @@ namespace Engine.Games.Racing
         public float CurveIndicatorDistance { get; set; }
         public string[] CurveIndicators { get; set; }
 
-        /// <summary>
-        /// The first local driver's final place.
-        /// </summary>
+        // The first local driver's final place.
         public int Place { get; internal set; }
 
         protected override void OnOpen(object param)
@@ -864,9 +817,7 @@ namespace Engine.Games.Racing
         }
     }
 
-    /// <summary>
-    /// The live standings, a row per driver in the labels Ranking1, Position1, Name1, ...
-    /// </summary>
+    // The live standings, a row per driver in the labels Ranking1, Position1, Name1, ...
     public class CClassificationDisplayLayer : CLayer
     {
         private CGameMode mGameMode;
@@ -907,10 +858,8 @@ namespace Engine.Games.Racing
         }
     }
 
-    /// <summary>
-    /// The vehicle setup of one profile: colour, autobrakes, steering and vibration spinners
-    /// (named with a suffix per player), set from the profile and saved into it on close.
-    /// </summary>
+    // The vehicle setup of one profile: colour, autobrakes, steering and vibration spinners
+    // (named with a suffix per player), set from the profile and saved into it on close.
     public class CVehicleSetupMenu : CMenu
     {
         public CVehicleSetupMenu(CLayerParams param) : base(param)
@@ -928,9 +877,7 @@ namespace Engine.Games.Racing
         public string RearRightWheelMeshName { get; set; }
         public string SunburnSceneName { get; set; }
 
-        /// <summary>
-        /// The spinner name suffix of each player shown: "" for the first.
-        /// </summary>
+        // The spinner name suffix of each player shown: "" for the first.
         internal virtual string[] PlayerSuffixes
         {
             get { return new[] { "" }; }
@@ -977,9 +924,7 @@ namespace Engine.Games.Racing
         protected void OnVibrationSelection(CSpinner spinner, int spinnerValue) { Set(0, p => p.Vibration = spinnerValue); }
     }
 
-    /// <summary>
-    /// Both local players' vehicle setups; the second player's spinners carry the suffix 2.
-    /// </summary>
+    // Both local players' vehicle setups; the second player's spinners carry the suffix 2.
     public class CTwoPlayerVehicleSetupMenu : CVehicleSetupMenu
     {
         public CTwoPlayerVehicleSetupMenu(CLayerParams param) : base(param)
@@ -1012,10 +957,8 @@ namespace Engine.Games.Racing
         protected void OnVibrationSelectionPlayer2(CSpinner spinner, int spinnerValue) { Set(1, p => p.Vibration = spinnerValue); }
     }
 
-    /// <summary>
-    /// Music, sound and voice volumes and the speed unit, shown from the profile and saved into it
-    /// on close.
-    /// </summary>
+    // Music, sound and voice volumes and the speed unit, shown from the profile and saved into it
+    // on close.
     public class COptionsMenu : CMenu
     {
         public COptionsMenu(CLayerParams param) : base(param)

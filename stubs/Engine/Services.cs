@@ -8,9 +8,7 @@ namespace Engine.Audio.API
 {
     public static class SoundPlayer
     {
-        /// <summary>
-        /// The sounds played since the screen was last printed.
-        /// </summary>
+        // The sounds played since the screen was last printed.
         internal static readonly List<string> Played = new List<string>();
 
         public static void PlaySound(string name)
@@ -28,9 +26,7 @@ namespace Engine.Graphics.API
 
         public static bool AllowMultipleCameras { get; set; }
 
-        /// <summary>
-        /// The camera of that name, made on first use.
-        /// </summary>
+        // The camera of that name, made on first use.
         public static T GetCamera<T>(string name) where T : class
         {
             CCamera camera;
@@ -53,11 +49,9 @@ namespace Engine.Physics.API
 {
     public static class Simulator
     {
-        private static readonly HashSet<long> sDisabledCollisions = new HashSet<long>();
+        private static readonly HashSet<(int, int)> sDisabledCollisions = new HashSet<(int, int)>();
 
-        /// <summary>
-        /// Clears the race's physics state: every group collides again.
-        /// </summary>
+        // Clears the race's physics state: every group collides again.
         public static void Reset()
         {
             sDisabledCollisions.Clear();
@@ -76,9 +70,9 @@ namespace Engine.Physics.API
             return !sDisabledCollisions.Contains(Key(group1, group2));
         }
 
-        private static long Key(int group1, int group2)
+        private static (int, int) Key(int group1, int group2)
         {
-            return ((long)System.Math.Min(group1, group2) << 32) | (uint)System.Math.Max(group1, group2);
+            return (System.Math.Min(group1, group2), System.Math.Max(group1, group2));
         }
     }
 }
