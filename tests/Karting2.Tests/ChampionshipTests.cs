@@ -155,6 +155,9 @@ namespace Karting2.Tests
             Assert.Contains("Single race: race times", Keys("a"));
             Assert.Contains("Championship: total time", Keys("x"));
             Assert.Equal(new[] { "[MainMenu]" }, Layers(Keys("b")));
+
+            Restart();
+            Assert.Contains("    1  Driver7", Keys("down", "down", "down", "a"));
         }
     }
 }

@@ -166,6 +166,7 @@ namespace Karting2.Tests
             Assert.Equal("Friend", Session.GetPlayerByIndex(0).Name);
             Assert.True(Session.IsXboxLive);
             Assert.Contains("X: invite friends", screen);
+            Assert.Equal(screen, Keys("x"));
         }
     }
 }
