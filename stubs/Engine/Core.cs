@@ -187,13 +187,9 @@ namespace Engine
         public static int StringToInt(this StringBuilder text)
         {
             int value = 0;
-            int i = 0;
-            bool negative = (text.Length > 0 && text[0] == '-');
-            if (negative)
-                i = 1;
-            for (; i < text.Length && Char.IsDigit(text[i]); ++i)
+            for (int i = 0; i < text.Length && Char.IsDigit(text[i]); ++i)
                 value = value * 10 + (text[i] - '0');
-            return negative ? -value : value;
+            return value;
         }
     }
 

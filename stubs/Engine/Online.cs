@@ -141,7 +141,7 @@ namespace Engine.Online
 
         public string HostName
         {
-            get { return mPlayers.Count > 0 ? mPlayers.Find(p => p.IsHost)?.Name ?? mPlayers[0].Name : ""; }
+            get { return mPlayers.Find(p => p.IsHost)?.Name; }
         }
 
         public IPlayer GetPlayerByIndex(int index)
