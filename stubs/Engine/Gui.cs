@@ -40,14 +40,22 @@ namespace Engine.Gui
         public CLayer(CLayerParams param)
         {
             mParams = param;
+            // The windows of a <Row> share one line of the screen.
             foreach (XElement element in param.Layout.Elements())
             {
-                switch (element.Name.LocalName)
+                bool row = element.Name.LocalName == "Row";
+                foreach (XElement child in row ? element.Elements() : new[] { element })
                 {
-                    case "Button":  mWindows.Add(new CButton(element)); break;
-                    case "Spinner": mWindows.Add(new CSpinner(element)); break;
-                    case "Label":   mWindows.Add(new CLabel(element)); break;
-                    default:        mWindows.Add(new CWindow(element)); break;
+                    CWindow window;
+                    switch (child.Name.LocalName)
+                    {
+                        case "Button":  window = new CButton(child); break;
+                        case "Spinner": window = new CSpinner(child); break;
+                        case "Label":   window = new CLabel(child); break;
+                        default:        window = new CWindow(child); break;
+                    }
+                    window.mRow = row ? element : null;
+                    mWindows.Add(window);
                 }
             }
         }
@@ -175,10 +183,16 @@ namespace Engine.Gui
         internal virtual void Describe(StringBuilder screen)
         {
             screen.Append('[').Append(Name).Append("]\n");
+            XElement lastRow = null;
             foreach (CWindow window in mWindows)
             {
-                if (window.Visible)
-                    window.Describe(screen);
+                string line = window.Visible ? window.Line : null;
+                if (line == null)
+                    continue;
+                if (window.mRow != null && window.mRow == lastRow)
+                    screen.Length--;
+                screen.Append(line).Append('\n');
+                lastRow = window.mRow;
             }
         }
     }
@@ -186,6 +200,7 @@ namespace Engine.Gui
     public class CWindow
     {
         private readonly string mCaption;
+        internal XElement mRow;
 
         internal CWindow(XElement element)
         {
@@ -204,13 +219,16 @@ namespace Engine.Gui
             get { return mCaption; }
         }
 
-        internal virtual void Describe(StringBuilder screen)
+        // The window's text on the screen, after two spaces; null when there is none.
+        internal virtual string Line
         {
-            string line = Caption;
-            if (!String.IsNullOrEmpty(TextureName))
-                line = (line + " [" + TextureName + "]").TrimStart();
-            if (line.Trim().Length > 0)
-                screen.Append("  ").Append(line).Append('\n');
+            get
+            {
+                string line = Caption;
+                if (!String.IsNullOrEmpty(TextureName))
+                    line = (line + " [" + TextureName + "]").TrimStart();
+                return (line.Trim().Length > 0) ? "  " + line : null;
+            }
         }
     }
 
@@ -252,14 +270,14 @@ namespace Engine.Gui
             mOpen = (string)element.Attribute("Open");
         }
 
-        internal override void Describe(StringBuilder screen)
+        internal override string Line
         {
-            if (Caption.Length == 0)
-                return;
-            screen.Append(mFocused ? "> " : "  ").Append(Caption);
-            if (!mEnabled)
-                screen.Append(" (disabled)");
-            screen.Append('\n');
+            get
+            {
+                if (Caption.Length == 0)
+                    return null;
+                return (mFocused ? "> " : "  ") + Caption + (mEnabled ? "" : " (disabled)");
+            }
         }
     }
 

@@ -141,7 +141,7 @@ namespace Karting2.Tests
 
             string board = Layer(Keys("down", "down", "down", "a"), "ScoreBoardScreen");
             Assert.StartsWith("  Scoreboards: local\n  Championship: total time of a whole championship\n    1  Driver7           03:13.000", board);
-            Assert.EndsWith("    5  Driver3           03:17.000\n  v\n  Y: global scores\n  A: next board  X: previous board  B: back", board);
+            Assert.EndsWith("    5  Driver3           03:17.000\n  v\n  Y: global scores  A: next board  X: previous board  B: back", board);
 
             board = Layer(Keys("down", "down"), "ScoreBoardScreen");
             Assert.Contains("  ^\n    2  Driver6", board);

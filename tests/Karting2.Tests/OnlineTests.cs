@@ -50,7 +50,7 @@ namespace Karting2.Tests
             SessionManager.AddNetworkSession("Live", true);
             string sessions = Layer(OpenSystemLink(), "SessionsScreen");
             Assert.Equal("  System Link sessions\n  2 sessions found\n  > Older             1/8    v0  waiting\n    Newer             1/8    v2  waiting\n"
-                + "  [buttons/A]\n  A: join\n  [buttons/BXY]\n  B: back\n  X: host a session\n  Y: search again", sessions);
+                + "  [buttons/A]  A: join\n  [buttons/BXY]  B: back  X: host a session  Y: search again", sessions);
 
             Assert.Contains("[OlderVersionDialog]", Keys("a"));
             Assert.Contains("[NewerVersionDialog]", Keys("a", "down", "a"));
@@ -81,7 +81,7 @@ namespace Karting2.Tests
             string setup = Layer(OpenSystemLink() + Keys("x"), "OnlineRaceSetupMenu");
             Assert.True(Session.IsHost);
             Assert.Contains("Online race\n> Track: < Harbour >", setup);
-            Assert.Contains("Players:\n  Player1\n    ready\n  A: select  B: leave the session", setup);
+            Assert.Contains("Players:\n  Player1  ready\n  A: select  B: leave the session", setup);
             Assert.Contains("[NotEnoughPlayersDialog]", Keys("down", "down", "down", "down", "down", "a"));
             Keys("b");
 
@@ -89,7 +89,7 @@ namespace Karting2.Tests
             Assert.IsType<Engine.Games.Racing.CRemoteDriverProperties>(remote.CustomData);
             Assert.Equal(new[] { 200, 201 }, Codes(remote));
             remote.IsReady = false;
-            Assert.Contains("  Remote\n    busy", Play(850));
+            Assert.Contains("  Remote  busy", Play(850));
             Assert.Contains("[PlayersNotReadyDialog]", Keys("a"));
             remote.IsReady = true;
 
@@ -140,7 +140,7 @@ namespace Karting2.Tests
 
             Session.SendMessageToPlayer(EMessageTarget.Local, new CMessage(202, true, true, false), me);
             string screen = Keys("left");
-            Assert.Contains("Lap\n  1/1", Layer(screen, "DriverDisplay"));
+            Assert.Contains("Lap  1/1", Layer(screen, "DriverDisplay"));
             Assert.Contains("Restart (disabled)", Keys("start"));
             Keys("b");
 

@@ -35,11 +35,11 @@ namespace Karting2.Tests
             Assert.Equal("Countdown3, Countdown2, Countdown1, CountdownGo", Sounds());
 
             string hud = Layer(Play(16100), "DriverDisplay");
-            Assert.Contains("Position\n  1/8\n  Lap\n  2/3", hud);
-            Assert.Contains("Best lap\n  00:16.000", hud);
-            Assert.Contains("Speed\n  94\n  km/h", hud);
+            Assert.Contains("Position  1/8  Lap  2/3", hud);
+            Assert.Contains("Best lap  00:16.000", hud);
+            Assert.Contains("Speed  94  km/h", hud);
             Assert.DoesNotContain("Target time", hud);
-            Assert.Contains("1.\n  Player1\n  lap 2", Layer(mGame.Screen, "ClassificationDisplay"));
+            Assert.Contains("1.  Player1  lap 2", Layer(mGame.Screen, "ClassificationDisplay"));
 
             hud = Layer(PlayUntil("You finished 1st"), "DriverDisplay");
             Assert.Contains("Finished! [hud/CheckeredFlag]", hud);
@@ -49,9 +49,9 @@ namespace Karting2.Tests
             screen = PlayUntil("[PodiumDialog]");
             Assert.Contains("fly-by camera: (15, 2, -36) -> (9, 2, -36)", screen);
             string results = Layer(Keys("a"), "RaceResultsDialog");
-            Assert.Contains("1st\n  Player1\n  00:48.000", results);
-            Assert.Contains("2nd\n  Rosa\n  +00:00.888", results);
-            Assert.Contains("8th\n  Piet", results);
+            Assert.Contains("1st  Player1  00:48.000", results);
+            Assert.Contains("2nd  Rosa  +00:00.888", results);
+            Assert.Contains("8th  Piet", results);
 
             Assert.Equal(new[] { "[SingleRaceGameMode]", "[RaceSetupMenu]" }, Layers(Keys("a")));
             Assert.Equal(new[] { "[SinglePlayerMenu]" }, Layers(Keys("b")));
@@ -84,16 +84,16 @@ namespace Karting2.Tests
 
             string hud = Layer(StartRace(4), "DriverDisplay");
             Assert.Contains("1/1", hud);
-            Assert.Contains("Target time\n  00:16.500", hud);
+            Assert.Contains("Target time  00:16.500", hud);
             Assert.DoesNotContain("New target", hud);
 
             hud = Layer(PlayUntil("New target time!"), "DriverDisplay");
-            Assert.Contains("Target time\n  00:16.000", hud);
+            Assert.Contains("Target time  00:16.000", hud);
             Assert.Contains("TargetReached", Sounds());
 
             PlayUntil("[PodiumDialog]");
             string results = Layer(Keys("a"), "RaceResultsDialog");
-            Assert.Contains("1st\n  Player1\n  00:48.000", results);
+            Assert.Contains("1st  Player1  00:48.000", results);
             Assert.DoesNotContain("2nd", results);
         }
 
@@ -102,7 +102,7 @@ namespace Karting2.Tests
         {
             OpenSingleRace();
             Assert.Contains("> Laps: < 1 >", Keys("down", "down", "left", "left"));
-            Assert.Contains("Lap\n  1/1", Layer(StartRace(3), "DriverDisplay"));
+            Assert.Contains("Lap  1/1", Layer(StartRace(3), "DriverDisplay"));
             PlayUntil("You finished");
             Assert.DoesNotContain("FinalLap", Sounds());
         }
@@ -112,16 +112,16 @@ namespace Karting2.Tests
         {
             OpenSingleRace();
             string lights = Layer(StartRace(), "CountdownWindow");
-            Assert.Equal("  light 1: off\n  light 2: off\n  light 3: off", lights);
+            Assert.Equal("  light 1: off  light 2: off  light 3: off", lights);
             Assert.DoesNotContain("RED", Play(950));
-            Assert.Contains("light 1: RED\n  light 2: off", Play(50));
+            Assert.Contains("light 1: RED  light 2: off", Play(50));
             Assert.Equal("CountdownReady, Countdown3", Sounds());
 
             Keys("start");
             Assert.DoesNotContain("light 2: RED", Play(3000));
             Keys("b");
             Assert.Contains("light 3: GREEN", Play(3100));
-            Assert.Contains("Time\n  00:00.", mGame.Screen);
+            Assert.Contains("Time  00:00.", mGame.Screen);
             Assert.DoesNotContain("[CountdownWindow]", Play(1100));
         }
 
@@ -137,11 +137,11 @@ namespace Karting2.Tests
             Assert.Contains("> Restart", screen);
             string paused = Layer(Play(3000), "DriverDisplay");
             Assert.Equal(Layer(screen, "DriverDisplay"), paused);
-            Assert.Contains("Lap\n  2/3", paused);
+            Assert.Contains("Lap  2/3", paused);
 
             screen = Keys("a");
             Assert.Equal(new[] { "[SingleRaceGameMode]", "[CountdownWindow]", "[DriverDisplay]", "[ClassificationDisplay]" }, Layers(screen));
-            Assert.Contains("Lap\n  1/3\n  Time\n  00:00.000", screen);
+            Assert.Contains("Lap  1/3  Time  00:00.000", screen);
 
             Assert.Equal(new[] { "[SingleRaceGameMode]", "[RaceSetupMenu]" }, Layers(Keys("start", "down", "a")));
         }
@@ -172,7 +172,7 @@ namespace Karting2.Tests
             StartRace();
             PlayUntil("GREEN");
             string hud = Layer(Play(100), "DriverDisplay");
-            Assert.Contains("Speed\n  58\n  mph", hud);
+            Assert.Contains("Speed  58  mph", hud);
             Assert.DoesNotContain("km/h", hud);
         }
 

@@ -13,7 +13,7 @@ namespace Karting2.Tests
             string lobby = Layer(Keys("down", "a", "a"), "TwoPlayerLobbyScreen");
             Assert.Equal("  Two players\n  Player1\n  Player 2: A to join", lobby);
             Assert.Equal(new[] { "[TwoPlayerLobbyScreen]" }, Layers(Keys("a")));
-            Assert.Equal("  Two players\n  Player1\n  Player2\n  Player 1: A to start\n  Player 2: B to leave", Layer(Keys("2 a"), "TwoPlayerLobbyScreen"));
+            Assert.Equal("  Two players\n  Player1  Player2\n  Player 1: A to start  Player 2: B to leave", Layer(Keys("2 a"), "TwoPlayerLobbyScreen"));
             Assert.Equal(lobby, Layer(Keys("2 b"), "TwoPlayerLobbyScreen"));
             Assert.Null(ControllerManager.GetActiveController(EControllerId.Controller2));
 
@@ -32,8 +32,8 @@ namespace Karting2.Tests
             Keys("down", "a");
             PlayUntil("[PodiumDialog]");
             string results = Layer(Keys("a"), "RaceResultsDialog");
-            Assert.Contains("1st\n  Player1\n  00:48.000", results);
-            Assert.Contains("2nd\n  Player2\n  +00:00.000", results);
+            Assert.Contains("1st  Player1  00:48.000", results);
+            Assert.Contains("2nd  Player2  +00:00.000", results);
         }
 
         [Fact]
