@@ -542,6 +542,12 @@ namespace Engine.Games.Racing
             OpenRaceLayers();
         }
 
+        private static void CloseRaceLayers()
+        {
+            foreach (string layer in RaceLayers)
+                LayerManager.CloseLayer(layer);
+        }
+
         private void OpenRaceLayers()
         {
             Clock.Clear();
@@ -564,8 +570,7 @@ namespace Engine.Games.Racing
         // Every driver back on the grid, and the countdown again.
         public void RestartRace()
         {
-            foreach (string layer in RaceLayers)
-                LayerManager.CloseLayer(layer);
+            CloseRaceLayers();
             foreach (CDriver driver in Drivers)
             {
                 driver.Laps = 0;
@@ -583,8 +588,7 @@ namespace Engine.Games.Racing
 
         private void EndRace()
         {
-            foreach (string layer in RaceLayers)
-                LayerManager.CloseLayer(layer);
+            CloseRaceLayers();
             Drivers.Clear();
             mStage = EStage.None;
             mPaused = false;
@@ -634,8 +638,7 @@ namespace Engine.Games.Racing
                 {
                     // Every driver is home: the podium, then the results.
                     mStage = EStage.Podium;
-                    foreach (string layer in RaceLayers)
-                        LayerManager.CloseLayer(layer);
+                    CloseRaceLayers();
                     LayerManager.CloseLayer("OnlineNotificationWindow");
                     LayerManager.OpenLayer("PodiumDialog", Track.Podium);
                 }
