@@ -124,12 +124,10 @@ namespace Karting2
                     ShowClassification(data, advancedToNextRace ? CurrentRaceIndex - 1 : RaceCount - 1);
 
                     // Championship over: post the score, rewind to race 0 and clear the saved
-                    // results so InProgress turns false.
+                    // results so InProgress turns false before closing this mode opens the single
+                    // player menu.
                     if (!advancedToNextRace)
                     {
-                        CloseThisLayer();
-                        openSetupMenu = false;
-
                         UpdateScoreBoards(data);
                         SelectRace(0);
 
@@ -138,6 +136,9 @@ namespace Karting2
                             data.ClearChampionshipResults();
                             data.Save();
                         }
+
+                        CloseThisLayer();
+                        openSetupMenu = false;
                     }
                 }
             }

@@ -160,16 +160,18 @@ public class CRaceSetupMenu : CMenu
     {
         if( mGameMode != null )
         {
-            // SelectRace resets the race params for the new track, so the reverse flag and lap
-            // count chosen earlier are saved here and written back after the call. Without this,
-            // changing track would undo the player's other choices.
+            // SelectRace resets the race params for the new track, so the reverse flag, lap count
+            // and difficulty chosen earlier are saved here and written back after the call. Without
+            // this, changing track would undo the player's other choices.
             bool reverseEnabled = mGameMode.CurrentRaceParams.ReverseTrack;
             int lapCount = mGameMode.CurrentRaceParams.LapCount;
+            int difficulty = mGameMode.CurrentRaceParams.Difficulty;
 
             mGameMode.SelectRace( spinnerValue );
 
             mGameMode.CurrentRaceParams.ReverseTrack = reverseEnabled;
             mGameMode.CurrentRaceParams.LapCount = lapCount;
+            mGameMode.CurrentRaceParams.Difficulty = difficulty;
 
             CTrackParams track = (CTrackParams)CDatabase.Singleton.GetTrackParams( mGameMode.CurrentRaceParams.TrackName );
             if( track != null )

@@ -67,13 +67,13 @@ namespace Karting2.Tests
             Assert.Contains("Final championship standings", standings);
             Assert.DoesNotContain("Race ", standings);
             Assert.Equal(new[] { "[ChampionshipClassificationScreen]", "[SinglePlayerMenu]" }, Layers(screen));
+            Assert.Contains("Resume championship (disabled)", Layer(screen, "SinglePlayerMenu"));
             Assert.Contains("[ChampionshipCompletedDialog]", Keys("a"));
 
             int total = 32000 + 30000 + 38000 + 51000;
             Assert.Equal(new[] { new System.Collections.Generic.KeyValuePair<string, int>("Player1", total) }, ScoreBoardManager.Boards[0].Local);
             Assert.Equal(ScoreBoardManager.Boards[0].Local, ScoreBoardManager.Boards[0].Global);
             Assert.False(CChampionshipGameMode.InProgress);
-            Assert.Contains("Resume championship (disabled)", Keys("a", "b", "a"));
         }
 
         [Fact]

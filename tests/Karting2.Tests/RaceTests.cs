@@ -98,13 +98,16 @@ namespace Karting2.Tests
         }
 
         [Fact]
-        public void LapSpinnerSetsTheRaceLaps()
+        public void LapAndDifficultySpinnersSetTheRaceAndHoldWhenTheTrackChanges()
         {
             OpenSingleRace();
             Assert.Contains("> Laps: < 1 >", Keys("down", "down", "left", "left"));
-            Assert.Contains("Lap  1/1", Layer(StartRace(3), "DriverDisplay"));
+            Assert.Contains("> Track: < Harbour >", Keys("down", "right", "up", "up", "up", "right", "left"));
+            Assert.Contains("Lap  1/1", Layer(StartRace(), "DriverDisplay"));
             PlayUntil("You finished");
             Assert.DoesNotContain("FinalLap", Sounds());
+            PlayUntil("[PodiumDialog]");
+            Assert.Contains("1st  Rosa", Keys("a"));
         }
 
         [Fact]
