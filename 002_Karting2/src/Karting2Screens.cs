@@ -173,7 +173,7 @@ public class CRaceSetupMenu : CMenu
             mGameMode.CurrentRaceParams.LapCount = lapCount;
             mGameMode.CurrentRaceParams.Difficulty = difficulty;
 
-            CTrackParams track = (CTrackParams)CDatabase.Singleton.GetTrackParams( mGameMode.CurrentRaceParams.TrackName );
+            CTrackParams track = CDatabase.Singleton.GetTrackParams( mGameMode.CurrentRaceParams.TrackName );
             if( track != null )
             {
                 CWindow map = GetWindow( "Minimap" );
@@ -668,7 +668,7 @@ COnlineRaceGameMode : CGameMode,
             else if( session.IsPlaying )
             {
                 // notify the host about the race quitting
-                session.SendMessageToAllPlayers( 0, new CMessage( 205, true, false, true ) );
+                session.SendMessageToAllPlayers( EMessageTarget.Local, new CMessage( 205, true, false, true ) );
             }
         }
 

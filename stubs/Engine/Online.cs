@@ -14,8 +14,7 @@ namespace Engine.Online
 {
     public enum EMessageTarget
     {
-        Local,
-        Remote
+        Local
     }
 
     public class CMessage
