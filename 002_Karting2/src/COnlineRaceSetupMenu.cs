@@ -19,8 +19,8 @@ namespace Karting2
         /// Message codes dispatched in ReceiveMessages; each peer must use the same values or
         /// messages are ignored.
         /// </summary>
-        private const int MsgRaceSetup = 200;
-        private const int MsgVehicleSetup = 201;
+        internal const int MsgRaceSetup = 200;
+        internal const int MsgVehicleSetup = 201;
         private const int MsgStartRace = 202;
 
         /// <summary>

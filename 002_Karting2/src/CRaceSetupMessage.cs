@@ -8,7 +8,7 @@ namespace Karting2
     public class CRaceSetupMessage : CMessage
     {
         public CRaceSetupMessage()
-            : base(200, true, true, false)
+            : base(COnlineRaceSetupMenu.MsgRaceSetup, true, true, false)
         {
         }
 

@@ -9,7 +9,7 @@ namespace Karting2
     public class CVehicleSetupMessage : CMessage
     {
         public CVehicleSetupMessage()
-            : base(201, true, true, false)
+            : base(COnlineRaceSetupMenu.MsgVehicleSetup, true, true, false)
         {
         }
 
