@@ -43,14 +43,14 @@ namespace Karting2
             ISession session = Session;
             // Only the host may change track settings or start the race, so every host-only
             // control keys off this flag.
-            bool isLocalSession = (session != null) && session.IsHost;
+            bool isHost = (session != null) && session.IsHost;
             bool isXboxLive = (session != null) && session.IsXboxLive;
 
-            HideWindow("StartRace", !isLocalSession);
-            EnableButton("Track", isLocalSession);
-            EnableButton("ReverseTrack", isLocalSession);
-            EnableButton("Laps", isLocalSession);
-            EnableButton("Collisions", isLocalSession);
+            HideWindow("StartRace", !isHost);
+            EnableButton("Track", isHost);
+            EnableButton("ReverseTrack", isHost);
+            EnableButton("Laps", isHost);
+            EnableButton("Collisions", isHost);
             // Collisions has no base handler, so this menu hooks the spinner itself to rebroadcast
             // the choice.
             RegisterSpinnerCallback("Collisions", OnCollisionSelection);

@@ -19,10 +19,10 @@ namespace Karting2
         {
             base.OnOpen(null);
 
-            CRaceResults rrl = param as CRaceResults;
+            CRaceResults results = param as CRaceResults;
 
-            if (rrl != null)
-                ShowResults(rrl);
+            if (results != null)
+                ShowResults(results);
         }
 
         protected override void OnClose(bool closingAllLayers)
