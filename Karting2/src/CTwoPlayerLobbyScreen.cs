@@ -4,9 +4,6 @@ using Engine.Gui;
 using Engine.Gui.API;
 using Engine.Input;
 using Microsoft.Xna.Framework;
-
-using GuiWindow = Engine.Gui.CWindow;
-using GuiLabel = Engine.Gui.CLabel;
 using System.Text;
 
 namespace Karting2
